@@ -43,7 +43,7 @@ namespace Hydro.MapView
         public DRange range_Y;
         public bool IsFitted;
         private int FitTimes = 2;
-        public Dataset(string name, PumpViewModel pump, int Degree = 2)
+        public Dataset(string name, PumpViewModel pump = null, int Degree = 2)
         {
             this.Name = name;
             this.pump = pump;

@@ -175,6 +175,11 @@ namespace Hydro.MapView
             ViewLinks.ForEach(action);
         }
 
+        public new IEnumerator<LinkViewModel> GetEnumerator()
+        {
+            return ViewLinks.GetEnumerator();
+        }
+
         /// <summary>
         /// Removes from the list only, so stale index entries can still return removed links until
         /// UpdateDict runs.

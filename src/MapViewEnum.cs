@@ -55,6 +55,32 @@ namespace Hydro.MapView
             泵站
         }
 
+        /// <summary>
+        /// INP section names.
+        /// </summary>
+        public static class Group
+        {
+            public const string JUNCTIONS = "JUNCTIONS";
+            public const string RESERVOIRS = "RESERVOIRS";
+            public const string TANKS = "TANKS";
+            public const string PIPES = "PIPES";
+            public const string VALVES = "VALVES";
+            public const string PUMPS = "PUMPS";
+            public const string CURVES = "CURVES";
+            public const string COORDINATES = "COORDINATES";
+            public const string STATUS = "STATUS";
+            public const string EMITTERS = "EMITTERS";
+            public const string REPEATERS = "REPEATERS";
+        }
+
+        /// <summary>
+        /// Fitting degrees of the curve kinds.
+        /// </summary>
+        public static class token_DataType
+        {
+            public const int Pump_Head = 2;
+        }
+
 
      
     }

@@ -5,9 +5,7 @@ using Hydro.Core.Model;
 using Hydro.Core.ObjectEnum;
 using Hydro.HydraulicOptimizer;
 using Hydro.Inp;
-using Hydro.Inp.Enum;
 using Hydro.MapView.Common;
-using Hydro.MapView.Forms;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -18,6 +16,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using static Hydro.MapView.MapViewEnum;
+using Group = Hydro.MapView.MapViewEnum.Group;
 
 namespace Hydro.MapView
 {

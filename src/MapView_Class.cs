@@ -5,22 +5,16 @@ using System.Drawing;
 using System.IO;
 using Hydro.HydraulicOptimizer;
 using Hydro.Core;
-using Hydro.Inp.Entity;
 using Hydro.CommonBase;
-using Hydro.Core.DataCenter;
 using System.Windows.Forms.DataVisualization.Charting;
 using Hydro.Core.ObjectEnum;
 using System.Windows.Forms;
 using Newtonsoft.Json;
-using Inp.Entity.Sections;
 using Newtonsoft.Json.Serialization;
 using Newtonsoft.Json.Converters;
 using Hydro.MapView.Common;
-using DevExpress.XtraEditors;
-using Hydro.HydraulicOptimizer.Simulation;
 using Hydro.Inp;
-using Hydro.CommonBase.CompatibleExcelXmlLib;
-using static Hydro.Core.ObjectEnum.MapViewEnum;
+using static Hydro.MapView.MapViewEnum;
 using System.Windows.Forms.DataVisualization;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Numerics;
@@ -459,7 +453,7 @@ namespace Hydro.MapView
             this.FloorIndex = other.FloorIndex;
             this.BackgroundImg = other.BackgroundImg;
             this.Elev = other.Elev;
-            this.MapView = other.MapView == null ? null : DeepCopyClass.DeepCopyByBin(other.MapView);
+            this.MapView = other.MapView == null ? null : Copy.DeepCopyByBin(other.MapView);
 
 
         }

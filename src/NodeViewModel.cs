@@ -8,7 +8,6 @@ using System.Drawing.Design;
 using System.Numerics;
 using System.Windows.Forms;
 using System.Linq;
-using Hydro.Inp.Model;
 
 namespace Hydro.MapView
 {

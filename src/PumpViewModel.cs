@@ -1,11 +1,6 @@
-using DevExpress.Charts.NativeAssistant.Helpers;
-using DevExpress.Office.Utils;
-using DevExpress.Utils.Design;
-using DevExpress.XtraRichEdit.Fields.Runtime.Arguments.Switches;
 using Hydro.CommonBase;
 using Hydro.Core;
 using Hydro.Core.ObjectEnum;
-using MathNet.Numerics;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -17,8 +12,6 @@ using System.Security.Policy;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Xml.Linq;
-using static DevExpress.XtraPrinting.Native.ExportOptionsPropertiesNames;
-using Factory = Hydro.Core.Factory;
 
 namespace Hydro.MapView
 {

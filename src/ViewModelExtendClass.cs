@@ -9,7 +9,6 @@ using Hydro.CommonBase;
 using Hydro.Core;
 using Hydro.Core.ObjectEnum;
 using Hydro.Core.Model;
-using Hydro.Core.ToolClass;
 using System.Drawing.Design;
 using System.IO;
 

@@ -1,4 +1,3 @@
-using Hydro.MapView.Widget;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using Hydro.Core;
-using static Hydro.Core.ObjectEnum.MapViewEnum;
+using static Hydro.MapView.MapViewEnum;
 
 namespace Hydro.MapView.Common
 {
