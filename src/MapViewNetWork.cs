@@ -1705,18 +1705,18 @@ namespace Hydro.MapView
                                 repeater.Roughness = parts.ToFloat(5, 100);
                                 repeater.MinorLoss = parts.ToFloat(6, 0);
                                 repeater.Level = parts.ToInt(-1);
-                                repeater.TemplateID = parts.ToString(-3);
-                                repeater.RepeatTimes = parts.ToInt(-4, 1);
+                                repeater.TemplateID = parts.ToString(-4);
+                                repeater.RepeatTimes = parts.ToInt(-5, 1);
 
-                                if (Enum.TryParse(parts[-5], out RepeaterViewModel.RepeatStatus status))
+                                if (Enum.TryParse(parts[-6], out RepeaterViewModel.RepeatStatus status))
                                 {
                                     repeater.Status = status;
                                 }
-                                repeater.NetworkPreName = parts.ToString(-6);
-                                repeater.NetworkPreStartNum = parts.ToInt(-7);
-                                repeater.NetworkIsAscNum = parts.ToBool(-8, false);
+                                repeater.NetworkPreName = parts.ToString(-7);
+                                repeater.NetworkPreStartNum = parts.ToInt(-8);
+                                repeater.NetworkIsAscNum = parts.ToBool(-9, false);
 
-                                repeater.NetworkShowName = parts.ToString(-9);
+                                repeater.NetworkShowName = parts.ToString(-10);
                                 Links.Add(repeater);
 
 
@@ -1774,7 +1774,7 @@ namespace Hydro.MapView
                                         pump.HeadCurve = parts.ToString(i + 1, "PumpDefault");
                                         break;
                                     case "SPEED":
-                                        pump.当前转速 = parts.ToFloat(i + 1, 0);
+                                        pump.转速比 = parts.ToFloat(i + 1, 0);
                                         break;
                                 }
                                 i += 2;

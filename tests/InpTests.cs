@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
 using System.Linq;
 using Hydro.Core.ObjectEnum;
 using Hydro.MapView;
@@ -52,5 +56,135 @@ public class InpTests
         Assert.Equal("C1", pump.HeadCurve);
         Assert.Equal(3, pump.流量扬程曲线._data.Count);
         Assert.Same(tank, pump.EndNode);
+    }
+
+    [Fact]
+    public void BuildFromInp_MissingFileOrCoordinates()
+    {
+        Assert.False(new MapViewNetWork().BuildFromInp(Path.Combine(TestFiles.NewFolder(), "none.inp")));
+        var path = TestFiles.Write("a.inp", "[JUNCTIONS]\nJ1\t0\t1\n[RESERVOIRS]\nR1\t10\n[PIPES]\nP1\tR1\tJ1\t10\t100\t100\t0\n[COORDINATES]\nR1\t0\t0\n");
+        var error = Assert.Throws<Exception>(() => new MapViewNetWork().BuildFromInp(path));
+        Assert.Contains("J1", error.Message);
+    }
+
+    [Fact]
+    public void BuildFromInp_OldLayoutWithRepeaters()
+    {
+        var path = TestFiles.Write("old.inp", string.Join("\n",
+            "[JUNCTIONS]", "J1\t1\t10\t\tJunction\t1", "M1\t2\t5\t\tMeter\t2",
+            "[RESERVOIRS]", "R1\t50\t\t0",
+            "[PIPES]", "P1\tR1\tJ1\t100\t100\t110\t0\tCLOSED\t1",
+            "[REPEATERS]", "Rp1\tJ1\tM1\ttpl-1\t3\t显示\tF\t2\tTrue\tfloors\t4",
+            "[COORDINATES]", "J1\t1\t2", "M1\t3\t4", "R1\t0\t0", ""));
+        var net = new MapViewNetWork();
+        Assert.True(net.BuildFromInp(path, true));
+
+        Assert.IsType<MeterViewModel>(net.GetNode("M1")[0]);
+        Assert.Equal(2, net.GetNode("M1")[0].Level);
+        Assert.Equal(StatusType.关闭, net.Links["P1"].Status);
+        var repeater = Assert.IsType<RepeaterViewModel>(net.Links["Rp1"]);
+        Assert.Equal(("tpl-1", 3, RepeaterViewModel.RepeatStatus.显示, "F", 2, true, "floors", 4),
+            (repeater.TemplateID, repeater.RepeatTimes, repeater.Status, repeater.NetworkPreName, repeater.NetworkPreStartNum, repeater.NetworkIsAscNum, repeater.NetworkShowName, repeater.Level));
+        Assert.Same(net.GetNode("J1")[0], repeater.StartNode);
+        Assert.Same(net.GetNode("M1")[0], repeater.EndNode);
+    }
+
+    [Fact]
+    public void BuildRelation_TurnsValveAndPumpPointsIntoLinks()
+    {
+        var net = new MapViewNetWork();
+        net.Nodes.Add(new JunctionViewModel { ID = "J1" });
+        net.Nodes.Add(new ValveNodeViewModel { ID = "VN", Position = new PointF(5, 6), Elev = 7, Status = StatusType.关闭 });
+        net.Nodes.Add(new JunctionViewModel { ID = "J2" });
+        net.Nodes.Add(new PumpNodeViewModel { ID = "PN", Node1 = "Pc", 额定流量 = 30, 额定扬程 = 20, 转速比 = 0.9, HeadCurve = "H" });
+        net.Nodes.Add(new JunctionViewModel { ID = "J3" });
+        net.Links.Add(new PipeViewModel { ID = "Pa", Node1 = "J1", Node2 = "VN" });
+        net.Links.Add(new PipeViewModel { ID = "Pb", Node1 = "VN", Node2 = "J2" });
+        net.Links.Add(new PipeViewModel { ID = "Pc", Node1 = "J2", Node2 = "PN" });
+        net.Links.Add(new PipeViewModel { ID = "Pd", Node1 = "PN", Node2 = "J3" });
+
+        net.BuildRelation();
+
+        Assert.Empty(net.valveNodes);
+        Assert.Empty(net.pumpNodes);
+        var valve = Assert.IsType<ValveViewModel>(net.Links["VN"]);
+        Assert.Equal(("S__VN", "E__VN", StatusType.关闭), (valve.StartNode.ID, valve.EndNode.ID, valve.Status));
+        Assert.Equal(new PointF(5, 6), valve.StartNode.Position);
+        Assert.Equal(7, valve.EndNode.Elev);
+        Assert.Equal(new[] { "E__VN", "S__VN" }, new[] { net.Links["Pa"].Node2, net.Links["Pb"].Node1 }.OrderBy(i => i));
+        var pump = Assert.IsType<PumpViewModel>(net.Links["PN"]);
+        Assert.Equal(("S__PN", "E__PN"), (pump.StartNode.ID, pump.EndNode.ID));
+        Assert.Equal((30.0, 20.0, 0.9), (pump.额定流量, pump.额定扬程, pump.转速比));
+        Assert.Equal("S__PN", net.Links["Pc"].Node2);
+        Assert.Equal("E__PN", net.Links["Pd"].Node1);
+        Assert.Contains(pump, net.GetNode("S__PN")[0].Links);
+    }
+
+    [Fact]
+    public void BuildToInp_WritesTheNetworkBackAndKeepsABackup()
+    {
+        var net = new MapViewNetWork();
+        net.BuildFromInp(TestFiles.Data("network.inp"));
+        var repeater = net.AddRepeater(net.GetNode("J1")[0], net.GetNode("M1")[0]);
+        repeater.TemplateID = "tpl-1";
+        repeater.RepeatTimes = 3;
+        repeater.Status = RepeaterViewModel.RepeatStatus.显示;
+        repeater.NetworkPreName = "F";
+        repeater.NetworkPreStartNum = 2;
+        repeater.NetworkShowName = "floors";
+        repeater.Tags = new TagList("x");
+        var path = Path.Combine(TestFiles.NewFolder(), "out.inp");
+
+        net.BuildToInp(path);
+        net.BuildToInp(path);
+
+        Assert.Single(Directory.GetFiles(Path.Combine(Path.GetDirectoryName(path), "bk")));
+        var back = new MapViewNetWork();
+        Assert.True(back.BuildFromInp(path));
+        Assert.Equal(Describe(net), Describe(back));
+        var pump = back.pumps.Single();
+        Assert.Equal(0.8, pump.转速比, 5);
+        Assert.Equal(1500, pump.当前转速);
+        back.BuildToInp(path);
+        Assert.Contains("SPEED\t0.8", File.ReadAllText(path));
+    }
+
+    [Fact]
+    public void Json_RoundTrip()
+    {
+        var net = new MapViewNetWork();
+        var j = net.AddJunction(new PointF(1, 2), 3);
+        j.Demand = 4;
+        var m = net.AddMeter(new PointF(5, 6));
+        m.DlTemplateID = "2";
+        var r = net.AddReservoir(new PointF(7, 8));
+        var t = net.AddTank(new PointF(9, 10));
+        net.AddPipe(r, j).Length = 11;
+        net.AddValve(j, m).Setting = "GPVDefault";
+        net.AddPump(t, j).转速比 = 0.7;
+        net.AddRepeater(j, t).TemplateID = "tpl";
+
+        TemplateList.Init(Path.Combine(TestFiles.NewFolder(), "templates.json"));
+        var back = new MapViewNetWork();
+        Assert.True(back.ReadFromJson(net.WriteToJson()));
+
+        Assert.Equal(Describe(net), Describe(back));
+        Assert.Equal(0.7, back.pumps.Single().转速比);
+        Assert.Equal("2", back.meters.Single().DlTemplateID);
+    }
+
+    /// <summary>
+    /// Every object of the network as text: kind, ID, place, values, level, tags and ends.
+    /// </summary>
+    static List<string> Describe(MapViewNetWork net)
+    {
+        var nodes = net.Nodes.ViewNodes.Select(n => $"{n.GetType().Name} {n.ID} {n.X} {n.Y} {n.Elev} {n.Demand} {n.Level} {n.Tags} "
+            + (n is ReservoirViewModel r ? $"{r.Head}" : n is TankViewModel t ? $"{t.InitLevel} {t.MaxLevel}" : n is MeterViewModel m ? m.DlTemplateID : n is NozzleViewModel z ? $"{z.FlowCoefficient}" : ""));
+        var links = net.Links.ViewLinks.Select(l => $"{l.GetType().Name} {l.ID} {l.Node1} {l.Node2} {l.Status} {l.Level} {l.Tags} "
+            + (l is PipeViewModel p ? $"{p.Length} {p.Diameter} {p.Roughness} {p.MinorLoss}"
+            : l is ValveViewModel v ? $"{v.Diameter} {v.Type} {v.Setting} {v.MinorLoss}"
+            : l is PumpViewModel u ? $"{u.HeadCurve} {u.转速比:0.###}"
+            : l is RepeaterViewModel e ? $"{e.TemplateID} {e.RepeatTimes} {e.Status} {e.NetworkPreName} {e.NetworkPreStartNum} {e.NetworkIsAscNum} {e.NetworkShowName}" : ""));
+        return nodes.Concat(links).OrderBy(s => s).ToList();
     }
 }
