@@ -123,11 +123,11 @@ namespace Hydro.MapView
                         /// <tag parentId="sys:gdzs:1">
                         /// 2、当pump的流量扬程曲线、流量功率曲线不存在或未拟合时返回_data
                         /// </tag>
-                        var Ypulic = pump.Datasets["流量扬程曲线"]; var Pw = pump.Datasets["流量功率曲线"];
+                        pump.Datasets.TryGetValue("流量扬程曲线", out Dataset Ypulic); pump.Datasets.TryGetValue("流量功率曲线", out Dataset Pw);
                         // Efficiency is derived point by point from the head and power lists, so
                         // both must be fitted and hold the same number of points, or indexing
                         // would run past one of them.
-                        if (!Ypulic.IsFitted || !Pw.IsFitted || Ypulic.Data.Count != Pw.Data.Count) return _data;
+                        if (Ypulic == null || Pw == null || !Ypulic.IsFitted || !Pw.IsFitted || Ypulic.Data.Count != Pw.Data.Count) return _data;
                         /// <tag parentId="sys:gdzs:1">
                         /// 3、因为对曲线集合，_data、Ypulic.Data、Pw.Data存在加载文件后数量不匹配的问题，仅在数量匹配情况下防止数组越界异常
                         /// </tag>

@@ -27,7 +27,7 @@ namespace Hydro.MapView
             get => Datasets.TryGetValue("流量扬程曲线", out var dataset2) && dataset2 != null ? dataset2._data : null;
             set
             {
-                if (!Datasets.TryGetValue("流量扬程曲线", out Dataset dataset) || dataset == null) dataset = new Dataset("流量扬程曲线", this);
+                if (!Datasets.TryGetValue("流量扬程曲线", out Dataset dataset) || dataset == null) Datasets["流量扬程曲线"] = dataset = new Dataset("流量扬程曲线", this);
                 dataset._data = value;
             }
         }
@@ -38,7 +38,7 @@ namespace Hydro.MapView
             get => Datasets.TryGetValue("流量效率曲线", out var dataset2) && dataset2 != null ? dataset2._data : null;
             set
             {
-                if (!Datasets.TryGetValue("流量效率曲线", out Dataset dataset) || dataset == null) dataset = new Dataset("流量效率曲线", this);
+                if (!Datasets.TryGetValue("流量效率曲线", out Dataset dataset) || dataset == null) Datasets["流量效率曲线"] = dataset = new Dataset("流量效率曲线", this);
                 dataset._data = value;
             }
         }
