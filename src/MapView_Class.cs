@@ -577,14 +577,17 @@ namespace Hydro.MapView
 
         }
         /// <summary>
-        /// When ID is non-null, the argument is not stored, and _ID stays null until the ID getter
-        /// creates a fresh GUID. The passed value is therefore never kept.
+        /// A null ID gets a fresh GUID; any other ID is kept.
         /// </summary>
         public Template(string ID, string name, string address, TemplateType type)
         {
             if (ID == null)
             {
                 _ID = Guid.NewGuid().ToString();
+            }
+            else
+            {
+                _ID = ID;
             }
             this.Name = name;
             // This assignment goes through the filePath setter, which converts an absolute path
