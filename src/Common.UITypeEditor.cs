@@ -24,8 +24,8 @@ namespace Hydro.MapView
             // was clicked.
             tagEditorForm.Location = new Point(Cursor.Position.X - tagEditorForm.Width+10, Cursor.Position.Y-10);
             tagEditorForm.ShowDialog();
-            // Returns a List<string>, not a TagList, when the dialog had to create a new list for
-            // a null value.
+            // Returns the edited list, a TagList also when the dialog had to create one for a null
+            // value.
             return ((TagEditorForm)tagEditorForm).Tags; // 示例：弹出一个编辑窗口并返回自定义类型的实例
         }
     }
@@ -98,7 +98,7 @@ namespace Hydro.MapView
             {
                 if(Tags==null)
                 {
-                    Tags = new List<string>();
+                    Tags = new TagList();
                 }
                 Tags.Add(tb_text.Text);
                 // Clearing the data source first forces the list box to rebind; reassigning the

@@ -104,8 +104,8 @@ namespace Hydro.MapView
                     min = Nodes.Where(node => node is not ReservoirViewModel && node is not TankViewModel).Min(node => node.EN_PRESSURE);
                     break;
                 case ColourType.节点绝对压力:
-                    max = Nodes.Where(node => node is not ReservoirViewModel && node is not TankViewModel).Max(node => node.EN_PRESSURE);
-                    min = Nodes.Where(node => node is not ReservoirViewModel && node is not TankViewModel).Min(node => node.EN_PRESSURE);
+                    max = Nodes.Where(node => node is not ReservoirViewModel && node is not TankViewModel).Max(node => node.EN_HEAD);
+                    min = Nodes.Where(node => node is not ReservoirViewModel && node is not TankViewModel).Min(node => node.EN_HEAD);
                     break;
                 case ColourType.节点需水量:
                     max = Nodes.Where(node => node is not ReservoirViewModel && node is not TankViewModel).Max(node => node.EN_DEMAND);
@@ -2532,8 +2532,8 @@ namespace Hydro.MapView
             // neither group.
             Nodes.ForEach(n =>
             {
-                var inLinks = n.ViewLinks.FindAll(l => l.StartNode == n ? l.EN_FLOW > 0 : l.EN_FLOW < 0);
-                var outLinks = n.ViewLinks.FindAll(l => l.StartNode == n ? l.EN_FLOW < 0 : l.EN_FLOW > 0);
+                var inLinks = n.ViewLinks.FindAll(l => l.StartNode == n ? l.EN_FLOW < 0 : l.EN_FLOW > 0);
+                var outLinks = n.ViewLinks.FindAll(l => l.StartNode == n ? l.EN_FLOW > 0 : l.EN_FLOW < 0);
                 // For a simple pass-through node, the bend and diameter loss is charged to the
                 // outflowing link.
                 if (inLinks.Count == 1 && outLinks.Count == 1)
