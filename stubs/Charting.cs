@@ -32,7 +32,7 @@ namespace System.Windows.Forms.DataVisualization.Charting
         public SeriesCollection Series { get; } = new SeriesCollection();
     }
 
-    public class ChartAreaCollection : IEnumerable<ChartArea>
+    public class ChartAreaCollection
     {
         private readonly List<ChartArea> _areas = new List<ChartArea>();
 
@@ -45,16 +45,12 @@ namespace System.Windows.Forms.DataVisualization.Charting
             _areas.Add(area);
             return area;
         }
-
-        public IEnumerator<ChartArea> GetEnumerator() => _areas.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class SeriesCollection : IEnumerable<Series>
     {
         private readonly List<Series> _series = new List<Series>();
 
-        public Series this[int index] => _series[index];
         public int Count => _series.Count;
 
         public void Add(Series series)
@@ -166,7 +162,6 @@ namespace System.Windows.Forms.DataVisualization.Charting
     {
         private readonly List<DataPoint> _points = new List<DataPoint>();
 
-        public DataPoint this[int index] => _points[index];
         public int Count => _points.Count;
 
         public void AddXY(double x, double y)
