@@ -1974,6 +1974,8 @@ namespace Hydro.MapView
             // Nodes must be sorted by ID and Links by Node1 or Node2 with the same comparer,
             // because index1 only moves forward.
             int index0 = 0, index1 = 0;
+            // Each call joins the links anew, so every node holds each of its links once.
+            Nodes.ForEach(n => n.Links.Clear());
             //***注意使用下面的方法前必须先排序***
             Nodes.Sort((a, b) => string.Compare(a.ID, b.ID));
             Links.Sort((a, b) => string.Compare(a.Node1, b.Node1));
@@ -2055,7 +2057,8 @@ namespace Hydro.MapView
 
             // A valve node with exactly two links is replaced by a valve link. The valve runs
             // between two new junctions "S__ID" and "E__ID" placed at the node's position and
-            // elevation, and it keeps the node's ID and status. Valve nodes with any other link
+            // elevation, S__ on the link that ends at the node, and it keeps the node's ID,
+            // status, type, setting, diameter and minor loss. Valve nodes with any other link
             // count stay as nodes.
             var VNToRemove = valveNodes.ToList();
 
@@ -2063,6 +2066,8 @@ namespace Hydro.MapView
             {
                 if (vn.Links.Count == 2)
                 {
+                    if (vn.Links[0].StartNode.ID == vn.ID)
+                        vn.Links.Reverse();
                     var jS = AddJunction("S__" + vn.ID, vn.Position, vn.Elev);
                     if (vn.Links[0].StartNode.ID == vn.ID)
                     {
@@ -2087,6 +2092,10 @@ namespace Hydro.MapView
                     var v = AddValve(jS, jE);
                     v.ID = vn.ID;
                     v.Status = vn.Status;
+                    v.Type = vn.Type;
+                    v.Setting = vn.Setting;
+                    v.Diameter = vn.Diameter;
+                    v.MinorLoss = vn.MinorLoss;
                     jS.Links.Add(v);
                     jE.Links.Add(v);
 
@@ -2174,7 +2183,8 @@ namespace Hydro.MapView
             });
             // Each pump's head curve is looked up by name. If the name is unknown, a curve named
             // "ID_Head" is created. An empty curve gets a single point at the rated flow and head.
-            // HeadCurve is then set to the name of the curve actually used.
+            // A pump's own curve whose name another curve in the table holds takes the name
+            // "ID_Head"; the curve joins the table and HeadCurve is set to its name.
             pumps.ForEach(pump =>
             {
                 if (dict_dataset.ContainsKey(pump.HeadCurve))
@@ -2201,7 +2211,11 @@ namespace Hydro.MapView
                     pump.Datasets["流量扬程曲线"].Data.Add(new PointF((float)pump.额定流量, (float)pump.额定扬程));
                 }
 
-                pump.HeadCurve = pump.Datasets["流量扬程曲线"].Name;
+                Dataset head = pump.Datasets["流量扬程曲线"];
+                if (dict_dataset.TryGetValue(head.Name, out var same) && same != head)
+                    head.Name = pump.ID + "_Head";
+                dict_dataset[head.Name] = head;
+                pump.HeadCurve = head.Name;
             });
             // The ID set is rebuilt from scratch. GetValidID and Add use it to detect name clashes
             // between nodes and links alike.
@@ -2814,7 +2828,7 @@ namespace Hydro.MapView
             // needs dict_dataset to be non-null.
             if (dict_dataset != null)
                 curveStringBuilder.AppendLine(";PUMP: ");
-            foreach (var item in dict_dataset)
+            foreach (var item in dict_dataset.Where(d => d.Key != "GPVDefault"))
             {
                 curveStringBuilder.AppendLine(item.Value.ToString());
             }

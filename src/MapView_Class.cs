@@ -311,7 +311,7 @@ namespace Hydro.MapView
         [Category("基本信息")]
         [DisplayName("口径(mm)")]
         [Browsable(true)]
-        public float Diameter { get; set; }
+        public new float Diameter { get => base.Diameter; set => base.Diameter = value; }
 
         /// <summary>
         /// 局部阻力系数
@@ -319,7 +319,7 @@ namespace Hydro.MapView
         [Category("计算参数")]
         [DisplayName("局部阻力系数")]
         [Browsable(true)]
-        public float MinorLoss { get; set; }
+        public new float MinorLoss { get => base.MinorLoss; set => base.MinorLoss = value; }
 
         /// <summary>
         /// 阀门类型

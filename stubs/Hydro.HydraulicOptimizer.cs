@@ -252,7 +252,10 @@ namespace Hydro.HydraulicOptimizer
                 double q = l.Closed ? 0 : flows[k];
                 values["Flow_" + l.ID] = q * 3600;
                 values["Velocity_" + l.ID] = l.Kind == LinkKind.Pump || l.Diameter <= 0 ? 0 : Math.Abs(q) / l.Area;
-                values["Headloss_" + l.ID] = head[l.From] - head[l.To];
+                // A pump reports the signed head difference (its negative is the lift); a pipe
+                // or valve the size of its loss, a closed link none.
+                double loss = head[l.From] - head[l.To];
+                values["Headloss_" + l.ID] = l.Kind == LinkKind.Pump ? loss : l.Closed ? 0 : Math.Abs(loss);
             }
             resultParam.ResultPoints.ForEach(r =>
             {

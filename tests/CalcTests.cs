@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using Hydro.CommonBase;
@@ -46,6 +47,8 @@ public class CalcTests
             Assert.Equal(node.EN_DEMAND, inflow, 2);
         }
         Assert.Equal(0, net.Links["P6"].EN_FLOW);
+        Assert.Equal(0, net.Links["P6"].EN_HEADLOSS_LINE);
+        Assert.All(net.Links.ViewLinks.Where(l => !(l is PumpViewModel)), l => Assert.True(l.EN_HEADLOSS_LINE >= 0, l.ID));
         Assert.Equal(5, net.Links["V1"].EN_FLOW, 3);
         Assert.Equal(0.05 * 5, net.Links["V1"].EN_HEADLOSS, 3);
         var nozzle = net.GetNode("N1")[0];
@@ -55,6 +58,29 @@ public class CalcTests
         Assert.Equal(0.81 * (60 - 0.002 * q * q), pump.EN_HEADLOSS, 2);
         var p3 = net.Links["P3"];
         Assert.Equal(Math.Round(1 * Math.Pow(p3.EN_VELOCITY, 2) / 2 / 9.8, 4), p3.EN_HEADLOSS_MINOR, 4);
+    }
+
+    [Fact]
+    public void Calc_PumpAddedThroughTheApi_RunsOnItsRatedPoint()
+    {
+        var net = new MapViewNetWork();
+        var r = net.AddReservoir(new PointF(0, 0));
+        r.Head = 10;
+        var j0 = net.AddJunction(new PointF(10, 0));
+        var j1 = net.AddJunction(new PointF(20, 0));
+        j1.Demand = 30;
+        var pump = net.AddPump(r, j0);
+        (pump.额定流量, pump.额定扬程) = (30, 20);
+        var pipe = net.AddPipe(j0, j1);
+        (pipe.Length, pipe.Diameter, pipe.Roughness) = (100, 100, 110);
+        Assert.Equal("", net.CheckValidate());
+        var path = Path.Combine(TestFiles.NewFolder(), "pump.inp");
+        net.BuildToInp(path);
+
+        net.Calc(path);
+
+        Assert.Equal(30, pump.EN_FLOW, 3);
+        Assert.Equal(30, j0.EN_PRESSURE, 3);
     }
 
     [Fact]

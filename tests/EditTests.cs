@@ -65,6 +65,12 @@ public class EditTests
         pipe.Length = 10;
         net.Remove(new List<IBaseViewModel> { net.GetNode("J1")[0] });
         Assert.Equal("", net.CheckValidate());
+        var k = net.AddJunction(new PointF(20, 0));
+        var second = net.AddPipe(j, k);
+        (second.Length, second.Roughness, second.Diameter) = (10, 100, 100);
+        Assert.Equal("", net.CheckValidate());
+        net.Remove(new List<IBaseViewModel> { second });
+        Assert.Contains($"节点{k.ID}是孤立点", net.CheckValidate());
     }
 
     [Fact]
@@ -73,26 +79,32 @@ public class EditTests
         var net = new MapViewNetWork();
         var a = net.AddJunction(new PointF(0, 0));
         var b = net.AddJunction(new PointF(10, 0));
-        var c = net.AddJunction(new PointF(10, 10));
-        var d = net.AddJunction(new PointF(10, 30));
+        var v = net.AddJunction(new PointF(20, 0));
+        var c = net.AddJunction(new PointF(20, 10));
+        var d = net.AddJunction(new PointF(20, 30));
         var first = net.AddPipe(a, b);
-        var bend = net.AddPipe(b, c);
+        var valve = net.AddValve(b, v);
+        var bend = net.AddPipe(v, c);
         var narrow = net.AddPipe(c, d);
-        first.Diameter = bend.Diameter = 200;
+        first.Diameter = valve.Diameter = bend.Diameter = 200;
         narrow.Diameter = 100;
+        valve.MinorLoss = 0.7f;
         a.Demand = 5;
-        net.BuildRelation();
+        net.CheckValidate();
         net.Links.ForEach(l => l.EN_FLOW = 1);
 
         net.CalcLinkMinorLoss();
 
         Assert.Equal(0, first.MinorLoss);
+        Assert.Equal(0, valve.MinorLoss);
         Assert.Equal(0.9855, bend.MinorLoss, 4);
         Assert.Equal(0.25, narrow.MinorLoss, 4);
+        valve.MinorLoss = 0.7f;
         net.ClearMinorLoss();
+        Assert.Equal(0, valve.MinorLoss);
         Assert.All(net.Links.ViewLinks, l => Assert.Equal(0, l.MinorLoss));
         net.SetNodeDemand();
-        Assert.Equal(new[] { 5f, 0.01f, 0.01f, 0.01f }, new[] { a, b, c, d }.Select(n => n.Demand));
+        Assert.Equal(new[] { 5f, 0.01f, 0.01f, 0.01f, 0.01f }, new[] { a, b, v, c, d }.Select(n => n.Demand));
     }
 
     [Fact]

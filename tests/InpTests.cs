@@ -94,7 +94,7 @@ public class InpTests
     {
         var net = new MapViewNetWork();
         net.Nodes.Add(new JunctionViewModel { ID = "J1" });
-        net.Nodes.Add(new ValveNodeViewModel { ID = "VN", Position = new PointF(5, 6), Elev = 7, Status = StatusType.关闭 });
+        net.Nodes.Add(new ValveNodeViewModel { ID = "VN", Position = new PointF(5, 6), Elev = 7, Status = StatusType.关闭, Type = "PRV", Setting = "30", Diameter = 150, MinorLoss = 0.4f });
         net.Nodes.Add(new JunctionViewModel { ID = "J2" });
         net.Nodes.Add(new PumpNodeViewModel { ID = "PN", Node1 = "Pc", 额定流量 = 30, 额定扬程 = 20, 转速比 = 0.9, HeadCurve = "H" });
         net.Nodes.Add(new JunctionViewModel { ID = "J3" });
@@ -109,9 +109,10 @@ public class InpTests
         Assert.Empty(net.pumpNodes);
         var valve = Assert.IsType<ValveViewModel>(net.Links["VN"]);
         Assert.Equal(("S__VN", "E__VN", StatusType.关闭), (valve.StartNode.ID, valve.EndNode.ID, valve.Status));
+        Assert.Equal(("PRV", "30", 150f, 0.4f), (valve.Type, valve.Setting, valve.Diameter, valve.MinorLoss));
         Assert.Equal(new PointF(5, 6), valve.StartNode.Position);
         Assert.Equal(7, valve.EndNode.Elev);
-        Assert.Equal(new[] { "E__VN", "S__VN" }, new[] { net.Links["Pa"].Node2, net.Links["Pb"].Node1 }.OrderBy(i => i));
+        Assert.Equal(("S__VN", "E__VN"), (net.Links["Pa"].Node2, net.Links["Pb"].Node1));
         var pump = Assert.IsType<PumpViewModel>(net.Links["PN"]);
         Assert.Equal(("S__PN", "E__PN"), (pump.StartNode.ID, pump.EndNode.ID));
         Assert.Equal((30.0, 20.0, 0.9), (pump.额定流量, pump.额定扬程, pump.转速比));
@@ -147,6 +148,32 @@ public class InpTests
         Assert.Equal(1500, pump.当前转速);
         back.BuildToInp(path);
         Assert.Contains("SPEED\t0.8", File.ReadAllText(path));
+        Assert.Equal(2, back.dict_dataset["GPVDefault"]._data.Count);
+    }
+
+    [Fact]
+    public void BuildToInp_WritesEachPumpsOwnHeadCurve()
+    {
+        var net = new MapViewNetWork();
+        var r = net.AddReservoir(new PointF(0, 0));
+        var j = net.AddJunction(new PointF(10, 0));
+        var a = net.AddPump(r, j);
+        a.HeadCurvePoints = new List<PointF> { new PointF(0, 30), new PointF(20, 25) };
+        var b = net.AddPump(r, j);
+        b.HeadCurvePoints = new List<PointF> { new PointF(0, 50), new PointF(20, 40) };
+        var c = net.AddPump(r, j);
+        (c.额定流量, c.额定扬程) = (30, 20);
+        Assert.Equal("", net.CheckValidate());
+        var path = Path.Combine(TestFiles.NewFolder(), "pumps.inp");
+
+        net.BuildToInp(path);
+
+        var back = new MapViewNetWork();
+        back.BuildFromInp(path);
+        List<PointF> Points(PumpViewModel pump) => back.pumps.Single(p => p.ID == pump.ID).流量扬程曲线._data;
+        Assert.Equal(a.HeadCurvePoints, Points(a));
+        Assert.Equal(b.HeadCurvePoints, Points(b));
+        Assert.Equal(new[] { new PointF(30, 20) }, Points(c));
     }
 
     [Fact]
