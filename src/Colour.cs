@@ -65,9 +65,9 @@ namespace Hydro.MapView
         public bool isNode
         {
             get {
-                // Only the pressure and demand types count as node colourings; every other type is
-                // a link colouring.
-                if (this.Type == ColourType.节点自由压力 || this.Type == ColourType.节点需水量)
+                // Only the free pressure, absolute pressure and demand types count as node
+                // colourings; every other type is a link colouring.
+                if (this.Type == ColourType.节点自由压力 || this.Type == ColourType.节点绝对压力 || this.Type == ColourType.节点需水量)
                 {
                     return true;
                 }

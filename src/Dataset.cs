@@ -83,6 +83,7 @@ namespace Hydro.MapView
         /// 根据转速 获取曲线数据
         /// <tag id="sys:gdzs:1" hazard="NullPointerException,ArithmeticException,IndexOutOfBoundsException"></tag>
         /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
         public List<PointF> Data
         {
             /// <tag parentId="sys:gdzs:1">

@@ -65,9 +65,9 @@ namespace Hydro.MapView
                             fes.DropDownControl(ImageComboBoxEdit);
                         }
                     }
-                    // Returns the chosen template's display name, not its ID; if nothing was shown
-                    // or picked, the text may be empty and overwrites the old value.
-                    value = ImageComboBoxEdit.Text;
+                    // Returns the chosen template's ID, as a meter's DlTemplateID holds it; if
+                    // nothing was shown or picked, the old value stays.
+                    value = ImageComboBoxEdit.EditValue?.ToString() ?? value;
                 }
             }
             return value;

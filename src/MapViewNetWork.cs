@@ -443,8 +443,10 @@ namespace Hydro.MapView
                 Deserialized_nozzles = this.nozzles,
                 Deserialized_pipes = this.pipes,
                 Deserialized_valves = this.valves,
+                Deserialized_valveNodes = this.valveNodes,
                 Deserialized_repeaters = this.repeaters,
                 Deserialized_pumps = this.pumps,
+                Deserialized_pumpNodes = this.pumpNodes,
                 StartPoint = this.StartPoint,
                 EndPoint = this.EndPoint
             });

@@ -22,6 +22,7 @@ namespace Hydro.MapView
         public dict<string, Dataset> Datasets { get; set; } = new dict<string, Dataset>();
         [Category("计算参数")]
         [DisplayName("流量扬程曲线")]
+        [JsonIgnore]
         public List<PointF> HeadCurvePoints
         {
             get => Datasets.TryGetValue("流量扬程曲线", out var dataset2) && dataset2 != null ? dataset2._data : null;
@@ -33,6 +34,7 @@ namespace Hydro.MapView
         }
         [Category("计算参数")]
         [DisplayName("流量效率曲线")]
+        [JsonIgnore]
         public List<PointF> EfficCurvePoints
         {
             get => Datasets.TryGetValue("流量效率曲线", out var dataset2) && dataset2 != null ? dataset2._data : null;
@@ -84,6 +86,7 @@ namespace Hydro.MapView
         public PumpType Type { get; set; }
         // 流量扬程曲线
         [Browsable(false)]
+        [JsonIgnore]
         public Dataset 流量扬程曲线
         {
             // Reading this property adds an empty dataset when the key is missing, so a read alone
@@ -96,6 +99,7 @@ namespace Hydro.MapView
         }
         // 流量功率曲线
         [Browsable(false)]
+        [JsonIgnore]
         public Dataset 流量功率曲线
         {
             get
@@ -106,6 +110,7 @@ namespace Hydro.MapView
         }
         // 流量效率曲线
         [Browsable(false)]
+        [JsonIgnore]
         public Dataset 流量效率曲线
         {
             get

@@ -275,8 +275,11 @@ namespace Hydro.MapView
         /// Throws KeyNotFoundException if Datasets has been replaced by a dictionary without this
         /// key.
         /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
         public Dataset 流量扬程曲线 => this.Datasets["流量扬程曲线"];
+        [Newtonsoft.Json.JsonIgnore]
         public Dataset 流量功率曲线 => this.Datasets["流量功率曲线"];
+        [Newtonsoft.Json.JsonIgnore]
         public Dataset 流量效率曲线 => this.Datasets["流量效率曲线"];
 
     }

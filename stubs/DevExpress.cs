@@ -5,7 +5,7 @@ using System.Windows.Forms;
 namespace DevExpress.XtraEditors
 {
     /// <summary>
-    /// A drop-down list; Text is the description of the chosen item.
+    /// A drop-down list; Text is the description of the chosen item, EditValue its value.
     /// </summary>
     public class ImageComboBoxEdit : ComboBox
     {
@@ -16,6 +16,8 @@ namespace DevExpress.XtraEditors
         }
 
         public ImageComboBoxProperties Properties { get; }
+
+        public object EditValue => (SelectedItem as Controls.ImageComboBoxItem)?.Value;
     }
 
     public class ImageComboBoxProperties

@@ -127,6 +127,8 @@ public class EditTests
         Assert.Equal(new double[] { -5, 9 }, net.getMinMax(ColourType.管线流量));
         Assert.Equal(new double[] { 0.5, 1.5 }, net.getMinMax(ColourType.管线流速));
         Assert.Equal(new double[] { 0, 0 }, net.getMinMax(ColourType.无));
+        Assert.True(new Colour(ColourType.节点绝对压力).isNode);
+        Assert.False(new Colour(ColourType.管线流量).isNode);
 
         var bands = Colour.GetColourItems(0, 50, 5, Color.Red, Color.Blue);
         Assert.Equal(new[] { "0~10", "10~20", "20~30", "30~40", "40~50" }, bands.Select(b => b.ToString()));
@@ -163,7 +165,7 @@ public class EditTests
         Assert.Equal(typeof(PumpViewModel), MapViewEnum.MapObjectType.水泵.GetObjType());
         Assert.Null(MapViewEnum.MapObjectType.全部.GetObjType());
         Assert.True(MapViewEnum.MapObjectType.阀门点.isNodeType());
-        Assert.False(MapViewEnum.MapObjectType.水表.isNodeType());
+        Assert.True(MapViewEnum.MapObjectType.水表.isNodeType());
 
         var path = TestFiles.Write("ro.txt", "x");
         File.SetAttributes(path, FileAttributes.ReadOnly);

@@ -54,6 +54,12 @@ public class EditorTests
         Assert.Equal(new[] { 2f, 0f }, nodes.Cast<NodeViewModel>().Select(n => n.Demand));
         MapObjectExtensions.Redo();
         Assert.Equal(new[] { 5f, 6f }, nodes.Cast<NodeViewModel>().Select(n => n.Demand));
+
+        var links = new List<LinkViewModel> { new PipeViewModel { Diameter = 150 }, new ValveViewModel { Diameter = 150 } };
+        MapObjectExtensions.AddCommand(links, "Diameter", new object[] { 100f, 100f }, new object[] { 150f, 150f });
+        MapObjectExtensions.Undo();
+        Assert.Equal(new[] { 100f, 100f }, links.Select(l => l.Diameter));
+        Assert.Equal(new[] { 5f, 6f }, nodes.Cast<NodeViewModel>().Select(n => n.Demand));
     }
 
     [Fact]
@@ -106,9 +112,11 @@ public class EditorTests
 
         Assert.Equal(UITypeEditorEditStyle.DropDown, editor.GetEditStyle(null));
         Assert.Equal(new[] { "普通住宅", "公共卫生间" }, service.Offered);
-        Assert.Equal("公共卫生间", chosen);
-        Assert.Equal("普通住宅", new MapViewNetWork().ToDisplyName("1"));
+        Assert.Equal("2", chosen);
+        Assert.Equal("公共卫生间", new MapViewNetWork().ToDisplyName((string)chosen));
         Assert.Null(new MapViewNetWork().ToDisplyName(""));
+        service.Pick = -1;
+        Assert.Equal("old", editor.EditValue(new Context(), service, "old"));
     }
 
     static object RunTagEditor(object value, Action<Form> act)
@@ -179,6 +187,7 @@ public class EditorTests
     class DropDownService : IServiceProvider, IWindowsFormsEditorService
     {
         public List<string> Offered;
+        public int Pick = 1;
 
         public object GetService(Type serviceType) => serviceType == typeof(IWindowsFormsEditorService) ? this : null;
 
@@ -186,7 +195,8 @@ public class EditorTests
         {
             var combo = (ComboBox)control;
             Offered = combo.Items.Cast<object>().Select(i => i.ToString()).ToList();
-            combo.SelectedIndex = 1;
+            if (Pick >= 0)
+                combo.SelectedIndex = Pick;
         }
 
         public void CloseDropDown() { }

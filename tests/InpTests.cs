@@ -188,8 +188,14 @@ public class InpTests
         var t = net.AddTank(new PointF(9, 10));
         net.AddPipe(r, j).Length = 11;
         net.AddValve(j, m).Setting = "GPVDefault";
-        net.AddPump(t, j).转速比 = 0.7;
+        var pump = net.AddPump(t, j);
+        pump.转速比 = 0.7;
+        pump.HeadCurvePoints = new List<PointF> { new PointF(0, 30), new PointF(10, 28), new PointF(20, 24) };
         net.AddRepeater(j, t).TemplateID = "tpl";
+        net.Nodes.Add(new ValveNodeViewModel { ID = "VN", Setting = "30" });
+        var pn = new PumpNodeViewModel { ID = "PN", 额定扬程 = 20 };
+        pn.流量扬程曲线._data.Add(new PointF(1, 2));
+        net.Nodes.Add(pn);
 
         TemplateList.Init(Path.Combine(TestFiles.NewFolder(), "templates.json"));
         var back = new MapViewNetWork();
@@ -197,6 +203,10 @@ public class InpTests
 
         Assert.Equal(Describe(net), Describe(back));
         Assert.Equal(0.7, back.pumps.Single().转速比);
+        Assert.Equal(pump.HeadCurvePoints, back.pumps.Single().HeadCurvePoints);
+        Assert.Equal("30", back.valveNodes.Single().Setting);
+        Assert.Equal(20, back.pumpNodes.Single().额定扬程);
+        Assert.Single(back.pumpNodes.Single().流量扬程曲线._data);
         Assert.Equal("2", back.meters.Single().DlTemplateID);
     }
 

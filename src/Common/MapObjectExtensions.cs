@@ -130,7 +130,7 @@ namespace Hydro.MapView.Common
                             Action<object> newA = (v) => propertyDescriptor.SetValue(obj, v);
                             AddCommand(new UndoRedoCommand<object>(oldValue, newValue, oldA, newA));
                         }
-                        else if (o is List<IBaseViewModel> || o is List<NodeViewModel>)
+                        else if (o is List<IBaseViewModel> || o is List<NodeViewModel> || o is List<LinkViewModel>)
                         {
                             var obj2 = getObj(o);
                             var list_command = new List<UndoRedoCommand<object>>();

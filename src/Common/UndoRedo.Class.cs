@@ -184,6 +184,8 @@ namespace Hydro.MapView.Common
                     return true;
                 case MapObjectType.水池:
                     return true;
+                case MapObjectType.水表:
+                    return true;
                 case MapObjectType.喷头:
                     return true;
                 case MapObjectType.阀门点:
