@@ -14,6 +14,7 @@ namespace Hydro.MapView
         public DateTime time = DateTime.Now;
         public DateTime T_time = DateTime.Now;
         public bool isFinished = false;
+        private string errorMessage;
         public object FOBJ = new object();
         /// <summary>
         /// Runs the optimiser on the model file and blocks until the finish or error callback sets
@@ -28,6 +29,13 @@ namespace Hydro.MapView
             var optimizer = new WDNModelOptimizer(new GeneticParams(0));
             wParam = wP;
             var wdnmoParam = wParam;
+            // Each run waits for its own callback, so a flag or error left by an earlier run on
+            // this instance is cleared first.
+            lock (lockobj)
+            {
+                isFinished = false;
+                errorMessage = null;
+            }
 
             time = DateTime.Now;
             // Without a config path, the default calc config under the global config folder is
@@ -62,6 +70,9 @@ namespace Hydro.MapView
                     }
                 }
             }
+            // An error reported through onError is thrown here, on the waiting caller's thread.
+            if (errorMessage != null)
+                throw new Exception(errorMessage);
             // Returns the result points from wParam, which onFinish replaced with the parameters
             // passed back to it.
             return wParam.ResultPoints;
@@ -110,13 +121,12 @@ namespace Hydro.MapView
                 if (wdo != null)
                     wdo.Close();
             }).Start();
-            // The flag is raised before the exception, so the waiting loop still ends and returns
-            // the unchanged parameters.
+            // The reason is kept for the waiting loop, which throws it once the flag is raised.
             lock (lockobj)
             {
+                errorMessage = "计算失败,原因：" + result;
                 isFinished = true;
             }
-            throw new Exception("计算失败,原因：" + result);
         }
     }
 }

@@ -6,8 +6,9 @@ using System.Linq;
 namespace Hydro.MapView
 {
     /// <summary>
-    /// Keeps the ID index alongside the list. Only Add, AddRange, Remove, RemoveAt and ChangeID
-    /// keep the index current, so any other way of changing the list needs UpdateDict afterwards.
+    /// Keeps the ID index alongside the list. Only Add, AddRange, Remove, RemoveAt, RemoveAll and
+    /// ChangeID keep the index current, so any other way of changing the list needs UpdateDict
+    /// afterwards.
     /// </summary>
     [Serializable]
     public class LinkViewModelList : List<LinkCalcModel>
@@ -54,15 +55,15 @@ namespace Hydro.MapView
 
         /// <summary>
         /// The order matters here: the entry is added under the new ID before it is removed under
-        /// the old one. If newID is already a key, Add throws after the link's ID has already
-        /// changed. An oldID that is not in the index changes nothing.
+        /// the old one. If newID is already a key, Add throws before the link's ID is changed. An
+        /// oldID that is not in the index changes nothing.
         /// </summary>
         public void ChangeID(string oldID, string newID)
         {
             if (dict.ContainsKey(oldID))
             {
-                dict[oldID].ID = newID;
                 dict.Add(newID, dict[oldID]);
+                dict[oldID].ID = newID;
                 dict.Remove(oldID);
             }
         }
@@ -120,8 +121,8 @@ namespace Hydro.MapView
         }
 
         /// <summary>
-        /// Falls back to a linear search when the ID is missing from the index, for example after
-        /// Sort or RemoveAll. Returns null when no link has that ID.
+        /// Falls back to a linear search when the ID is missing from the index. Returns null when no
+        /// link has that ID.
         /// </summary>
         public LinkViewModel this[string ID]
         {
@@ -181,12 +182,14 @@ namespace Hydro.MapView
         }
 
         /// <summary>
-        /// Removes from the list only, so stale index entries can still return removed links until
-        /// UpdateDict runs.
+        /// Rebuilds the index afterwards, so the string indexer no longer returns the removed
+        /// links.
         /// </summary>
         public new int RemoveAll(Predicate<LinkCalcModel> match)
         {
-            return base.RemoveAll(match);
+            int count = base.RemoveAll(match);
+            UpdateDict();
+            return count;
         }
 
         public new bool Remove(LinkViewModel linkCalcModel)

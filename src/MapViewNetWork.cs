@@ -2252,7 +2252,7 @@ namespace Hydro.MapView
 
             List<Coor> ListCoordinates = new List<Coor>();
             //初始化读取输入文件
-            StreamReader readInput = new StreamReader(filePath);
+            using StreamReader readInput = new StreamReader(filePath);
             //提高网络拓扑速度
             Nodes = new NodeViewModelList();
             Links = new LinkViewModelList();
@@ -2932,8 +2932,9 @@ namespace Hydro.MapView
 
         /// <summary>
         /// The pattern matches lazily from "[content]" up to the next "[" or the end of the text.
-        /// The match is replaced by the header, the new body and "[", so the next section's bracket
-        /// is restored. The Singleline option lets "." match across lines.
+        /// The match is replaced by the header, the new body and, unless the match ran to the end of
+        /// the text, "[", so the next section's bracket is restored. The Singleline option lets "."
+        /// match across lines.
         /// </summary>
         public static string ReplaceCoordinatesSection(string text, string content, string str)
         {
@@ -2947,7 +2948,7 @@ namespace Hydro.MapView
                 if (string.IsNullOrEmpty(match.Groups[2].Value.Trim()))
                 {
                     // 保留区块头
-                    return $"{match.Groups[1].Value}\n{str}\n[";
+                    return $"{match.Groups[1].Value}\n{str}\n";
                 }
                 else
                 {

@@ -7,8 +7,8 @@ namespace Hydro.MapView
 {
     /// <summary>
     /// Same ID index as LinkViewModelList, but values are stored as NodeCalcModel and cast to
-    /// NodeViewModel on read. Only Add, AddRange, Remove, RemoveAt and ChangeID keep the index in
-    /// step with the list.
+    /// NodeViewModel on read. Only Add, AddRange, Remove, RemoveAt, RemoveAll and ChangeID keep the
+    /// index in step with the list.
     /// </summary>
     [Serializable]
     public class NodeViewModelList : List<NodeCalcModel>
@@ -36,15 +36,15 @@ namespace Hydro.MapView
         }
 
         /// <summary>
-        /// Adds the new key before removing the old one. If newID already exists, Add throws after
-        /// the node's ID has already been changed.
+        /// Adds the new key before removing the old one. If newID already exists, Add throws before
+        /// the node's ID is changed.
         /// </summary>
         public void ChangeID(string oldID, string newID)
         {
             if (dict.ContainsKey(oldID))
             {
-                dict[oldID].ID = newID;
                 dict.Add(newID, dict[oldID]);
+                dict[oldID].ID = newID;
                 dict.Remove(oldID);
             }
         }
@@ -180,12 +180,14 @@ namespace Hydro.MapView
         }
 
         /// <summary>
-        /// Leaves index entries for the removed nodes, so the string indexer can still return them
-        /// until UpdateDict runs.
+        /// Rebuilds the index afterwards, so the string indexer no longer returns the removed
+        /// nodes.
         /// </summary>
         public new int RemoveAll(Predicate<NodeCalcModel> match)
         {
-            return base.RemoveAll(match);
+            int count = base.RemoveAll(match);
+            UpdateDict();
+            return count;
         }
     }
 }

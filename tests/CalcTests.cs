@@ -133,6 +133,14 @@ public class CalcTests
 
         var isolated = TestFiles.Write("c.inp", SinglePipe.Replace("J\t0\t20\n", "J\t0\t20\nK\t0\t1\n"));
         Assert.Contains("计算失败", Assert.Throws<Exception>(() => new MapViewNetWork().Calc(isolated)).Message);
+
+        // The optimiser's error callback does not throw on its thread, and a later run on the same
+        // calc waits for its own result.
+        var c = new calc();
+        Assert.Null(Record.Exception(() => c.onError("断开")));
+        var param = new WdnmoParam();
+        param.ResultPoints.Add(new TimePoint { Key = "Press_J" });
+        Assert.Equal(39.6, c.GetCalcResult(TestFiles.Write("d.inp", SinglePipe), param).Single().Value, 1);
     }
 
     static WaterEquivalentSettings Setting(string[] meters)

@@ -23,6 +23,10 @@ public class EditTests
         Assert.Equal(2, j1.Elev);
         Assert.Equal(new[] { "P0", "V0", "Rp0", "Pump0" }, links.Select(l => l.ID));
         Assert.Equal("P1", net.AddPipe(j1, m).ID);
+        // A taken ID is refused before anything is renamed.
+        Assert.Throws<System.ArgumentException>(() => net.Nodes.ChangeID("J1", "M0"));
+        Assert.Throws<System.ArgumentException>(() => net.Links.ChangeID("P0", "V0"));
+        Assert.Equal(new[] { "J1", "P0" }, new[] { net.Nodes["J1"].ID, net.Links["P0"].ID });
         net.BuildRelation();
         Assert.Equal("J2", net.GetValidID(new JunctionViewModel()));
 

@@ -208,6 +208,11 @@ public class InpTests
         Assert.Equal(20, back.pumpNodes.Single().额定扬程);
         Assert.Single(back.pumpNodes.Single().流量扬程曲线._data);
         Assert.Equal("2", back.meters.Single().DlTemplateID);
+
+        // Read over the same IDs, the index gives the new objects and not the replaced ones.
+        Assert.True(net.ReadFromJson(net.WriteToJson()));
+        Assert.Same(net.junctions.Single(), net.Nodes[j.ID]);
+        Assert.Same(net.pipes.Single(), net.Links["P0"]);
     }
 
     /// <summary>
