@@ -16,17 +16,23 @@ namespace Hydro.MapView
 
         public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
         {
-            // The dialog edits the incoming list in place when one is given, so removals and
-            // updates apply to it even if Cancel is pressed.
-            TagEditorForm tagEditorForm = new TagEditorForm(value as List<string>);
+            // The dialog edits a copy of the incoming list, so Cancel leaves it as it was.
+            TagList tags = null;
+            if (value is List<string> list)
+            {
+                tags = new TagList();
+                tags.AddRange(list);
+            }
+            TagEditorForm tagEditorForm = new TagEditorForm(tags);
             tagEditorForm.StartPosition = FormStartPosition.Manual;
             // Opens the dialog just left of and above the cursor, near the property grid cell that
             // was clicked.
             tagEditorForm.Location = new Point(Cursor.Position.X - tagEditorForm.Width+10, Cursor.Position.Y-10);
-            tagEditorForm.ShowDialog();
-            // Returns the edited list, a TagList also when the dialog had to create one for a null
-            // value.
-            return ((TagEditorForm)tagEditorForm).Tags; // 示例：弹出一个编辑窗口并返回自定义类型的实例
+            var result = tagEditorForm.ShowDialog();
+            tagEditorForm.Dispose();
+            // On OK returns the edited list, a TagList also when the dialog had to create one for
+            // a null value; otherwise the value unchanged.
+            return result == DialogResult.OK ? ((TagEditorForm)tagEditorForm).Tags : value; // 示例：弹出一个编辑窗口并返回自定义类型的实例
         }
     }
 

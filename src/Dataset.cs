@@ -227,17 +227,14 @@ namespace Hydro.MapView
             // Coefficients come back in ascending order: index 0 is the constant, index degree the
             // highest power.
             this.coefficients = (DenseVector)Fit.Polynomial(Data.Select(p => (double)p.X).ToArray(), Data.Select(p => (double)p.Y).ToArray(), degree);  // 拟合方程 g(x)
-            // The x range is computed only once; later refits keep the first range even if the
-            // data has changed.
-            if (range_X == null)
+            // The x range is taken from the data on every fit, so a refit after new points samples
+            // their interval.
+            range_X = new DRange(double.MaxValue, double.MinValue);
+            Data.ForEach(p =>
             {
-                range_X = new DRange(double.MaxValue, double.MinValue);
-                Data.ForEach(p =>
-                {
-                    if (range_X.Min > p.X) range_X.Min = p.X;
-                    if (range_X.Max < p.X) range_X.Max = p.X;
-                });
-            }
+                if (range_X.Min > p.X) range_X.Min = p.X;
+                if (range_X.Max < p.X) range_X.Max = p.X;
+            });
             IsFitted = true;
         }
         /// <summary>

@@ -34,7 +34,9 @@ namespace Hydro.MapView
                 IServiceProvider serviceProvider, object value)
         {
 
-            // A new control on every edit, kept in a static field and so shared by all instances.
+            // A new control on every edit, kept in a static field and so shared by all instances;
+            // the previous edit's control is released first.
+            ImageComboBoxEdit?.Dispose();
             ImageComboBoxEdit = new ImageComboBoxEdit();
             if (context != null && serviceProvider != null)
             {

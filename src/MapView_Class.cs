@@ -445,12 +445,13 @@ namespace Hydro.MapView
         }
 
         /// <summary>
-        /// TemplateID is not copied, so the new floor has no template until one is assigned.
-        /// MapView is binary deep-copied so the two floors do not share one view.
+        /// The copy keeps the floor's template. MapView is binary deep-copied so the two floors do
+        /// not share one view.
         /// </summary>
         public Floor(Floor other)
         {
             this.FloorIndex = other.FloorIndex;
+            this.TemplateID = other.TemplateID;
             this.BackgroundImg = other.BackgroundImg;
             this.Elev = other.Elev;
             this.MapView = other.MapView == null ? null : Copy.DeepCopyByBin(other.MapView);

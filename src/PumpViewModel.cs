@@ -299,10 +299,13 @@ namespace Hydro.MapView
             }
             else
             {
-                // The overlay areas are hidden first. CreateYAxis makes the axis area visible
-                // again only when efficiency is added.
-                chart.ChartAreas[1].Visible = false;
-                chart.ChartAreas[2].Visible = false;
+                // The overlay areas, once CreateYAxis has made them, are hidden first. CreateYAxis
+                // makes the axis area visible again only when efficiency is added.
+                if (chart.ChartAreas.Count > 1)
+                {
+                    chart.ChartAreas[1].Visible = false;
+                    chart.ChartAreas[2].Visible = false;
+                }
 
                 points = Datasets[type].Data;
                 series = AddSeries("ChartArea1", SeriesChartType.Point, Datasets[type].Legend, Datasets[type].axisType, type + "点", points, false);

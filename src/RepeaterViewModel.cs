@@ -209,12 +209,13 @@ namespace Hydro.MapView
             if (param.Contains("层高") && param["层高"] > 0 && net.StartPoint!=null && net.EndPoint!=null)
             {
                 float num = Math.Abs((net.StartPoint.Elev - net.EndPoint.Elev));
-                float ratio = ((float)param["层高"] / num);
+                float ratio = num > 0 ? ((float)param["层高"] / num) : 1;
                 net.Nodes.ForEach(n =>
                 {
                     // Heights are scaled about the start node's elevation, which stays fixed. For
                     // example, a start at 0, an end at 3 and 层高 4.5 give a ratio of 1.5, so a node
-                    // at 2 moves to 3. Equal start and end elevations make the divisor zero.
+                    // at 2 moves to 3. Equal start and end elevations give no ratio, so the
+                    // heights stay as they are.
                     n.Elev = (n.Elev - net.StartPoint.Elev) * ratio + net.StartPoint.Elev;
                 });
 
@@ -235,14 +236,14 @@ namespace Hydro.MapView
                         // through the links.
                         sumDistance += Distance[m];
                     });
-                // Average path length from the start node to the meters. With no meters this
-                // divides by zero and the ratio becomes zero or NaN.
+                // Average path length from the start node to the meters. With no meters, or none
+                // away from the start node, there is no ratio and the layout stays as it is.
                 float num = sumDistance / net.meters.Count;
 
                 // The layout is stretched in X and Y about the start node so that the average
                 // meter distance matches the 系统最大流量 value. For example, an average of 20 with 4000
                 // gives a ratio of 200.
-                float ratio = ((float)param["系统最大流量"] / num);
+                float ratio = num > 0 ? ((float)param["系统最大流量"] / num) : 1;
                 net.Nodes.ForEach(n =>
                 {
                     n.X = (n.X - net.StartPoint.X) * ratio + net.StartPoint.X;

@@ -30,7 +30,7 @@ namespace Hydro.MapView
 
         /// <summary>
         /// Returns radians in [0, π]. A zero-length vector gives a division by zero and a NaN
-        /// result.
+        /// result. A cosine that rounding puts just past ±1 is held at ±1.
         /// </summary>
         public static double CalculateAngle(Vector3D v1, Vector3D v2)
         {
@@ -41,7 +41,7 @@ namespace Hydro.MapView
             double lengthV2 = Math.Sqrt(v2.X * v2.X + v2.Y * v2.Y + v2.Z * v2.Z);
 
             // 计算夹角的余弦值  
-            double cosTheta = dotProduct / (lengthV1 * lengthV2);
+            double cosTheta = Math.Max(-1, Math.Min(1, dotProduct / (lengthV1 * lengthV2)));
 
             // 计算夹角（弧度）  
             return Math.Acos(cosTheta);

@@ -109,6 +109,17 @@ public class EditTests
         Assert.All(net.Links.ViewLinks, l => Assert.Equal(0, l.MinorLoss));
         net.SetNodeDemand();
         Assert.Equal(new[] { 5f, 0.01f, 0.01f, 0.01f, 0.01f }, new[] { a, b, v, c, d }.Select(n => n.Demand));
+
+        // A straight sloping run has no bend, though its cosine rounds just past 1.
+        var run = new MapViewNetWork();
+        var low = run.AddJunction(new PointF(0, 0));
+        var mid = run.AddJunction(new PointF(1, 0), 5);
+        run.AddPipe(low, mid);
+        var rise = run.AddPipe(mid, run.AddJunction(new PointF(2, 0), 10));
+        run.CheckValidate();
+        run.Links.ForEach(l => l.EN_FLOW = 1);
+        run.CalcLinkMinorLoss();
+        Assert.Equal(0, rise.MinorLoss, 4);
     }
 
     [Fact]

@@ -97,6 +97,14 @@ public class EditorTests
 
         var tags = Assert.IsType<TagList>(result);
         Assert.Equal(new[] { "c" }, tags);
+        var kept = new TagList("x");
+        Assert.Same(kept, RunTagEditor(kept, form =>
+        {
+            Find<TextBox>(form).Single().Text = "y";
+            Button(form, "添加").PerformClick();
+            Button(form, "取消").PerformClick();
+        }));
+        Assert.Equal(new[] { "x" }, kept);
         Assert.Equal(new[] { "a", "", "b" }, new TagList("a,,b"));
         Assert.Equal("null", new TagList().ToString());
         Assert.Empty(new TagList("null"));

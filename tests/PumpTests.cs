@@ -41,6 +41,11 @@ public class PumpTests
         Assert.True(curve.Count >= 800);
         var part = dataset.FittedCurvebyRange(new DRange(0, 100));
         Assert.Equal(45, part.Last().Y, 1);
+
+        // A refit on points over another flow range samples that range.
+        dataset.Data = Head.Select(p => new PointF(p.X * 2, p.Y)).ToList();
+        dataset.CurveFit();
+        Assert.Equal(400, dataset.FittedCurve.Max(p => p.X), 0);
     }
 
     [Fact]
@@ -139,6 +144,12 @@ public class PumpTests
         Assert.Equal((20.0, 60.0), (chart.ChartAreas[0].AxisY.Minimum, chart.ChartAreas[0].AxisY.Maximum));
         Assert.Equal((0.0, 500.0), (chart.ChartAreas[0].AxisY2.Minimum, chart.ChartAreas[0].AxisY2.Maximum));
         Assert.Equal((0.0, 100.0), (chart.ChartAreas[2].AxisY2.Minimum, chart.ChartAreas[2].AxisY2.Maximum));
+
+        // The first chart has only its main area; the overlay areas are made for efficiency.
+        var first = new Chart();
+        first.ChartAreas.Add("ChartArea1");
+        pump.AddCurve(first);
+        Assert.Equal(3, first.ChartAreas.Count);
 
         var single = NewChart();
         pump.AddCurve(single, "流量扬程曲线", true, new DRange(0, 100));

@@ -21,6 +21,7 @@ public class TemplateTests
         Assert.Equal(new[] { "其他_0", "其他_1" }, new[] { TemplateList.AddNewTemp().Name, TemplateList.AddNewTemp().Name });
         var floor = TemplateList.AddTemp(new Template("floor1", "楼层", @"TestData\floor.inp", MapViewEnum.TemplateType.楼层模板));
         Assert.Same(floor, TemplateList.GetTemplate("floor1"));
+        Assert.Same(floor, new Floor(new Floor(1, "floor1", 0, null)).template);
         Assert.Same(templates[1], TemplateList.GetTemplate(templates[1].ID));
         floor.loadInpFile();
 
@@ -87,6 +88,12 @@ public class TemplateTests
         Assert.True(repeater.Visible);
         Assert.Equal(RepeaterViewModel.RepeatStatus.收起, repeater.Status);
         Assert.Empty(collapsed.GetNode("F01_FS"));
+
+        // A flat floor without meters keeps its heights and places.
+        var flat = Building(TestFiles.Write("flat.inp", "[JUNCTIONS]\nFS\t2\t0\t\t;\t0\tJunction\nFE\t2\t0\t\t;\t0\tJunction\n"
+            + "[PIPES]\nR\tFS\tFE\t3\t50\t110\t0\t\t;\t0\tPipe\n[COORDINATES]\nFS\t0\t0\nFE\t4\t0\n"));
+        flat.LoadRepeaters(99, param, null);
+        Assert.Equal((104f, 0f), (flat.GetNode("F01_FE")[0].X, flat.GetNode("F01_FE")[0].Elev));
     }
 
     [Fact]
@@ -119,11 +126,11 @@ public class TemplateTests
     /// <summary>
     /// The building network, with the floor template under ID floor1 in the template list.
     /// </summary>
-    static MapViewNetWork Building()
+    static MapViewNetWork Building(string floor = @"TestData\floor.inp")
     {
         TemplateList.instance = null;
         TemplateList.Init(Path.Combine(TestFiles.NewFolder(), "templates.json"));
-        TemplateList.AddTemp(new Template("floor1", "楼层", @"TestData\floor.inp", MapViewEnum.TemplateType.楼层模板) { Node1 = "FS", Node2 = "FE" });
+        TemplateList.AddTemp(new Template("floor1", "楼层", floor, MapViewEnum.TemplateType.楼层模板) { Node1 = "FS", Node2 = "FE" });
         var net = new MapViewNetWork();
         net.BuildFromInp(TestFiles.Data("building.inp"));
         return net;
