@@ -32,7 +32,7 @@ namespace Hydro.MapView
             tagEditorForm.Dispose();
             // On OK returns the edited list, a TagList also when the dialog had to create one for
             // a null value; otherwise the value unchanged.
-            return result == DialogResult.OK ? ((TagEditorForm)tagEditorForm).Tags : value; // 示例：弹出一个编辑窗口并返回自定义类型的实例
+            return result == DialogResult.OK ? tagEditorForm.Tags : value; // 示例：弹出一个编辑窗口并返回自定义类型的实例
         }
     }
 

@@ -109,17 +109,17 @@ namespace Hydro.MapView
                     case "流量扬程曲线":
                         // PointF is a struct, so p is a copy here and _data itself is left
                         // unchanged.
-                        return _data.Select((p => {
+                        return _data.Select(p => {
                             p.X *= ratio;
                             p.Y *= ratio * ratio;
                             return p;
-                        })).ToList();
+                        }).ToList();
                     case "流量功率曲线":
-                        return _data.Select((p => {
+                        return _data.Select(p => {
                             p.X *= ratio;
                             p.Y *= ratio * ratio * ratio;
                             return p;
-                        })).ToList();
+                        }).ToList();
                     case "流量效率曲线":
                         /// <tag parentId="sys:gdzs:1">
                         /// 2、当pump的流量扬程曲线、流量功率曲线不存在或未拟合时返回_data
@@ -300,9 +300,9 @@ namespace Hydro.MapView
                 // For a quadratic a y beyond the vertex has no real root, so it is rejected before
                 // solving.
                 if (!is_Yvalue_validate(y)) return ErrNum;
-                var c = (double)this.coefficients[2];
-                var b = (double)this.coefficients[1];
-                var a = (double)this.coefficients[0] - y;
+                var c = this.coefficients[2];
+                var b = this.coefficients[1];
+                var a = this.coefficients[0] - y;
                 var solves = MathSolver.Solve(c, b, a);
                 if (solves == null) return ErrNum;
                 // Of the roots, the largest x is taken, which is the flow on the falling side of
@@ -311,10 +311,10 @@ namespace Hydro.MapView
             }
             else if (degree == 3)
             {
-                var a = (double)this.coefficients[3];
-                var b = (double)this.coefficients[2];
-                var c = (double)this.coefficients[1];
-                var v = (double)this.coefficients[0] - y;
+                var a = this.coefficients[3];
+                var b = this.coefficients[2];
+                var c = this.coefficients[1];
+                var v = this.coefficients[0] - y;
                 var solves = MathSolver.Solve(a, b, c, v);
                 if (solves == null) return ErrNum;
                 return solves.Max();

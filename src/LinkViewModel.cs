@@ -190,8 +190,8 @@ namespace Hydro.MapView
             if (is3Dview == false)
             {
                 return new PointF[]{
-                new PointF((float)StartNode.X, (float)StartNode.Y),
-                new PointF((float)EndNode.X, (float)EndNode.Y)
+                new PointF(StartNode.X, StartNode.Y),
+                new PointF(EndNode.X, EndNode.Y)
                 };
             }
             else
@@ -199,8 +199,8 @@ namespace Hydro.MapView
                 // The 3D view raises each end on screen by twice its elevation: Y 100 with Elev 5
                 // draws at Y 90.
                 return new PointF[]{
-                new PointF((float)StartNode.X, (float)(StartNode.Y-2*StartNode.Elev)),
-                new PointF((float)EndNode.X, (float)(EndNode.Y-2*EndNode.Elev))
+                new PointF(StartNode.X, StartNode.Y-2*StartNode.Elev),
+                new PointF(EndNode.X, EndNode.Y-2*EndNode.Elev)
                 };
 
             }

@@ -421,7 +421,7 @@ namespace Hydro.MapView
                 EndPoint = net.EndPoint;
                 return true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return false;
             }
@@ -762,8 +762,7 @@ namespace Hydro.MapView
             // be filled first, for example by BuildRelation.
             var preName = Default.GetPreString(obj);
             var index = 0;
-            var newID = obj.ID;
-            newID = preName + index;
+            var newID = preName + index;
             while (Hash_ID.Contains(newID))
             {
                 newID = preName + index;
@@ -836,9 +835,8 @@ namespace Hydro.MapView
             Hash_ID ??= new HashSet<string>();
             //复制
             var net = isCopy ? Copy.DeepCopy(net0) : net0;
-            net.Nodes.ForEach(n0 =>
+            net.Nodes.ForEach(n =>
             {
-                var n = n0;
                 if (Hash_ID.Contains(n.ID))
                 {
                     var newID = GetValidID(n);
@@ -852,7 +850,7 @@ namespace Hydro.MapView
                 objectList.Add(n);
                 // The incoming EndPoint is swapped to index 0 of the returned list so callers find
                 // it first.
-                if (n0 == net.EndPoint && objectList[0] != n)
+                if (n == net.EndPoint && objectList[0] != n)
                 {
                     var index = objectList.IndexOf(n);
                     var old = objectList[0];
@@ -861,9 +859,8 @@ namespace Hydro.MapView
                 }
             });
 
-            net.Links.ForEach(l0 =>
+            net.Links.ForEach(l =>
             {
-                var l = l0;
                 if (Hash_ID.Contains(l.ID))
                 {
                     var newID = GetValidID(l);
@@ -1094,7 +1091,7 @@ namespace Hydro.MapView
         /// <returns></returns>
         public List<NodeViewModel> GetNode(string node)
         {
-            return Nodes.FindAll(n => n.ID == node).Select(n => n).ToList();
+            return Nodes.FindAll(n => n.ID == node);
         }
 
 
@@ -2123,7 +2120,7 @@ namespace Hydro.MapView
                     if (pn.Links[0].ID != pn.Node1)
                     {
                         //变为首位
-                        var temp = pn.Links[0] as LinkViewModel;
+                        var temp = pn.Links[0];
                         pn.Links.RemoveAt(0);
                         pn.Links.Add(temp);
                     }
@@ -2882,8 +2879,7 @@ namespace Hydro.MapView
             #endregion
 
             // 替换各个部分
-            string newTextContent = "";
-            newTextContent = tempString;
+            string newTextContent = tempString;
             // Each section's body is replaced in the template text, keeping section headers that
             // are found. A section missing from the template stays missing.
             newTextContent = replaceContent(newTextContent, Group.JUNCTIONS, junctions);
@@ -2925,9 +2921,7 @@ namespace Hydro.MapView
 
         private string replaceContent(string text, string content, string replaceString)
         {
-            string replacementString = replaceString;
-            string outputText = ReplaceCoordinatesSection(text, content, replacementString);
-            return outputText;
+            return ReplaceCoordinatesSection(text, content, replaceString);
         }
 
         /// <summary>

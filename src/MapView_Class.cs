@@ -16,7 +16,6 @@ using Hydro.MapView.Common;
 using Hydro.Inp;
 using static Hydro.MapView.MapViewEnum;
 using System.Windows.Forms.DataVisualization;
-using System.Windows.Forms.DataVisualization.Charting;
 using System.Numerics;
 using System.Collections.Concurrent;
 

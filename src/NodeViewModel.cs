@@ -293,7 +293,7 @@ namespace Hydro.MapView
             else if (this is NozzleViewModel)
                 return true;
             else
-                return false; ;
+                return false;
         }
         /// <summary>
         /// Produces one emitter line "ID&lt;tab&gt;coefficient" for nozzles with a positive

@@ -104,7 +104,7 @@ namespace Hydro.MapView
         {
             get
             {
-                if (!Datasets.ContainsKey("流量功率曲线")) Datasets.Add("流量功率曲线", new Dataset(("流量功率曲线")));
+                if (!Datasets.ContainsKey("流量功率曲线")) Datasets.Add("流量功率曲线", new Dataset("流量功率曲线"));
                 return Datasets["流量功率曲线"];
             }
         }
@@ -115,7 +115,7 @@ namespace Hydro.MapView
         {
             get
             {
-                if (!Datasets.ContainsKey("流量效率曲线")) Datasets.Add("流量效率曲线", new Dataset(("流量效率曲线")));
+                if (!Datasets.ContainsKey("流量效率曲线")) Datasets.Add("流量效率曲线", new Dataset("流量效率曲线"));
                 return Datasets["流量效率曲线"];
             }
         }
@@ -258,7 +258,7 @@ namespace Hydro.MapView
                 // The grid needs at least four columns in this order: flow rounded to 1 decimal,
                 // then head, power and efficiency rounded to 2. Power and efficiency stay 0 when
                 // their curve is not fitted.
-                dataGridView.Rows.Add(Math.Round((double)v.X, 1), Math.Round((double)v.Y, 2), Math.Round(power, 2), Math.Round(effic, 2));
+                dataGridView.Rows.Add(Math.Round(v.X, 1), Math.Round(v.Y, 2), Math.Round(power, 2), Math.Round(effic, 2));
             }
         }
 

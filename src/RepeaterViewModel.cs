@@ -208,7 +208,7 @@ namespace Hydro.MapView
             //节点的层高调整：节点的Z= 除非min，max外的其他冲高按比例压缩
             if (param.Contains("层高") && param["层高"] > 0 && net.StartPoint!=null && net.EndPoint!=null)
             {
-                float num = Math.Abs((net.StartPoint.Elev - net.EndPoint.Elev));
+                float num = Math.Abs(net.StartPoint.Elev - net.EndPoint.Elev);
                 float ratio = num > 0 ? ((float)param["层高"] / num) : 1;
                 net.Nodes.ForEach(n =>
                 {

@@ -20,10 +20,8 @@ namespace Hydro.MapView.Common
             propertyGrid.PropertyValueChanged += (sender, e) =>
             {
                 var viewModel = propertyGrid.SelectedObject;
-                if (viewModel is IBaseViewModel viewModel1)
+                if (viewModel is IBaseViewModel editedNode)
                 {
-                    var editedNode = viewModel1;
-
                     if (editedNode != null)
                     {
                         var oldValue = e.OldValue;
