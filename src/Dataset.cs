@@ -42,7 +42,7 @@ namespace Hydro.MapView
         public DRange range_X;
         public DRange range_Y;
         public bool IsFitted;
-        private int FitTimes = 2;
+        private int _degree = 2;
         public Dataset(string name, PumpViewModel pump = null, int Degree = 2)
         {
             this.Name = name;
@@ -124,21 +124,21 @@ namespace Hydro.MapView
                         /// <tag parentId="sys:gdzs:1">
                         /// 2、当pump的流量扬程曲线、流量功率曲线不存在或未拟合时返回_data
                         /// </tag>
-                        pump.Datasets.TryGetValue("流量扬程曲线", out Dataset Ypulic); pump.Datasets.TryGetValue("流量功率曲线", out Dataset Pw);
+                        pump.Datasets.TryGetValue("流量扬程曲线", out Dataset head); pump.Datasets.TryGetValue("流量功率曲线", out Dataset Pw);
                         // Efficiency is derived point by point from the head and power lists, so
                         // both must be fitted and hold the same number of points, or indexing
                         // would run past one of them.
-                        if (Ypulic == null || Pw == null || !Ypulic.IsFitted || !Pw.IsFitted || Ypulic.Data.Count != Pw.Data.Count) return _data;
+                        if (head == null || Pw == null || !head.IsFitted || !Pw.IsFitted || head.Data.Count != Pw.Data.Count) return _data;
                         /// <tag parentId="sys:gdzs:1">
-                        /// 3、因为对曲线集合，_data、Ypulic.Data、Pw.Data存在加载文件后数量不匹配的问题，仅在数量匹配情况下防止数组越界异常
+                        /// 3、因为对曲线集合，_data、head.Data、Pw.Data存在加载文件后数量不匹配的问题，仅在数量匹配情况下防止数组越界异常
                         /// </tag>
                         List<PointF> data = new List<PointF>();
-                        for (var i = 0; i < Ypulic.Data.Count; i++)
+                        for (var i = 0; i < head.Data.Count; i++)
                         {
-                            float x = Ypulic.Data[i].X;
+                            float x = head.Data[i].X;
                             // Flow times head over shaft power, divided by 3.6 to bring the units
                             // together. With x = 36, head 10 and power 1, y = 36*10/1/3.6 = 100.
-                            float y = (x * Ypulic.Data[i].Y / Pw.Data[i].Y / 3.6f);
+                            float y = (x * head.Data[i].Y / Pw.Data[i].Y / 3.6f);
                             data.Add(new PointF(x, y));
                         }
                         return data;
@@ -161,16 +161,16 @@ namespace Hydro.MapView
         /// </summary>
         public int degree
         {
-            get { return this.FitTimes; }
+            get { return this._degree; }
             set
             {
                 // Only a real change of degree invalidates the fit, so setting the same value
                 // keeps IsFitted.
-                if(this.FitTimes != value)
+                if(this._degree != value)
                 {
                     this.IsFitted = false;
                 }
-                this.FitTimes = value;
+                this._degree = value;
             }
         }
         /// <summary>

@@ -25,7 +25,7 @@ namespace Hydro.MapView
         [JsonIgnore]
         public List<PointF> HeadCurvePoints
         {
-            get => Datasets.TryGetValue("流量扬程曲线", out var dataset2) && dataset2 != null ? dataset2._data : null;
+            get => Datasets.TryGetValue("流量扬程曲线", out var dataset) && dataset != null ? dataset._data : null;
             set
             {
                 if (!Datasets.TryGetValue("流量扬程曲线", out Dataset dataset) || dataset == null) Datasets["流量扬程曲线"] = dataset = new Dataset("流量扬程曲线", this);
@@ -37,7 +37,7 @@ namespace Hydro.MapView
         [JsonIgnore]
         public List<PointF> EfficCurvePoints
         {
-            get => Datasets.TryGetValue("流量效率曲线", out var dataset2) && dataset2 != null ? dataset2._data : null;
+            get => Datasets.TryGetValue("流量效率曲线", out var dataset) && dataset != null ? dataset._data : null;
             set
             {
                 if (!Datasets.TryGetValue("流量效率曲线", out Dataset dataset) || dataset == null) Datasets["流量效率曲线"] = dataset = new Dataset("流量效率曲线", this);

@@ -208,8 +208,8 @@ namespace Hydro.MapView
             //节点的层高调整：节点的Z= 除非min，max外的其他冲高按比例压缩
             if (param.Contains("层高") && param["层高"] > 0 && net.StartPoint!=null && net.EndPoint!=null)
             {
-                float num = Math.Abs(net.StartPoint.Elev - net.EndPoint.Elev);
-                float ratio = num > 0 ? ((float)param["层高"] / num) : 1;
+                float floorHeight = Math.Abs(net.StartPoint.Elev - net.EndPoint.Elev);
+                float ratio = floorHeight > 0 ? ((float)param["层高"] / floorHeight) : 1;
                 net.Nodes.ForEach(n =>
                 {
                     // Heights are scaled about the start node's elevation, which stays fixed. For
@@ -238,12 +238,12 @@ namespace Hydro.MapView
                     });
                 // Average path length from the start node to the meters. With no meters, or none
                 // away from the start node, there is no ratio and the layout stays as it is.
-                float num = sumDistance / net.meters.Count;
+                float averageDistance = sumDistance / net.meters.Count;
 
                 // The layout is stretched in X and Y about the start node so that the average
                 // meter distance matches the 系统最大流量 value. For example, an average of 20 with 4000
                 // gives a ratio of 200.
-                float ratio = num > 0 ? ((float)param["系统最大流量"] / num) : 1;
+                float ratio = averageDistance > 0 ? ((float)param["系统最大流量"] / averageDistance) : 1;
                 net.Nodes.ForEach(n =>
                 {
                     n.X = (n.X - net.StartPoint.X) * ratio + net.StartPoint.X;
@@ -288,13 +288,13 @@ namespace Hydro.MapView
             open.Enqueue(startNode);
             while (open.Count > 0)
             {
-                var Exch = open.Dequeue();
+                var current = open.Dequeue();
                 foreach (var p in net.Links)
                 {
-                    if (p.StartNode == Exch)
+                    if (p.StartNode == current)
                     {
                         var end = p.EndNode;
-                        float newD = Distance[Exch] + (float)Math.Sqrt(Math.Pow(Exch.X - end.X, 2) + Math.Pow(Exch.Y - end.Y, 2));
+                        float newD = Distance[current] + (float)Math.Sqrt(Math.Pow(current.X - end.X, 2) + Math.Pow(current.Y - end.Y, 2));
                         if (!Distance.ContainsKey(end) || Distance[end] > newD)
                         {
                             Distance[p.EndNode] = newD;
@@ -304,12 +304,12 @@ namespace Hydro.MapView
                         continue;
                     }
 
-                    if (p.EndNode == Exch)
+                    if (p.EndNode == current)
                     {
                         if (!Distance.ContainsKey(p.StartNode))
                         {
                             var end = p.StartNode;
-                            float newD = Distance[Exch] + (float)Math.Sqrt(Math.Pow(Exch.X - end.X, 2) + Math.Pow(Exch.Y - end.Y, 2));
+                            float newD = Distance[current] + (float)Math.Sqrt(Math.Pow(current.X - end.X, 2) + Math.Pow(current.Y - end.Y, 2));
                             if (!Distance.ContainsKey(end) || Distance[end] > newD)
                             {
                                 Distance[p.StartNode] = newD;

@@ -489,12 +489,12 @@ namespace Hydro.MapView
                         {
                             string name = ss[1];
                             // A Dataset line without a degree field uses 2.
-                            int status = 2;
+                            int degree = 2;
                             if (ss.Length > 2)
                             {
-                                status = int.Parse(ss[2]);
+                                degree = int.Parse(ss[2]);
                             }
-                            dataset = new Dataset(name, lastPump, status)
+                            dataset = new Dataset(name, lastPump, degree)
                             {
                                 Data = new List<PointF>()
                             };

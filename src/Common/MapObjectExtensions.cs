@@ -130,12 +130,12 @@ namespace Hydro.MapView.Common
                         }
                         else if (o is List<IBaseViewModel> || o is List<NodeViewModel> || o is List<LinkViewModel>)
                         {
-                            var obj2 = getObj(o);
+                            var objects = getObj(o);
                             var list_command = new List<UndoRedoCommand<object>>();
                             PropertyDescriptor propertyDescriptor = null;
-                            for (int i = 0; i < obj2.Count; i++)
+                            for (int i = 0; i < objects.Count; i++)
                             {
-                                var node = obj2[i];
+                                var node = objects[i];
                                 // The descriptor is looked up once, on the first element, and
                                 // reused for every element, so all elements are expected to share
                                 // the type that owns the property. If the first lookup finds
